@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
+using RestSharp;
 using DalnoLin.Core.Classes;
 using DalnoLin.Core.Classes.Providers.DA;
 using DalnoLin.Devices;

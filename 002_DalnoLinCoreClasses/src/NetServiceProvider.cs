@@ -4,6 +4,7 @@ using DalnoLin.Devices;
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 
 namespace DalnoLin.Core.Classes
 {
@@ -97,7 +98,7 @@ namespace DalnoLin.Core.Classes
                         return true;
                     }
                 }
-                catch(WebException)
+                catch(HttpRequestException)
                 {
                     return false;
                 }
@@ -147,7 +148,7 @@ namespace DalnoLin.Core.Classes
                     result = response.Content;
                 }
             }
-            catch (WebException)
+            catch (HttpRequestException)
             {
                 result = string.Empty;
             }
@@ -171,7 +172,7 @@ namespace DalnoLin.Core.Classes
                     result = response.Content;
                 }
             }
-            catch (WebException)
+            catch (HttpRequestException)
             {
                 result = string.Empty;
             }

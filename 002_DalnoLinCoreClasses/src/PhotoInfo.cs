@@ -189,11 +189,9 @@ namespace DalnoLin.Core.Classes
                 foreach (var _itemSize in _allDimVariableImageItemSameLayout)
                 {
                     Log.Info(string.Format($"----- Section VariableImageItem - Traitement des tailles : {_itemSize.ItemSize} -- {_itemSize.ImageOrientation}"));
-                    // This filter does not test CropMethod. Two items that share size, angle,
-                    // orientation and layer but use different crop methods are each picked up by
-                    // both groups, so each is drawn twice, the last time with the second group's
-                    // crop.
-                    var _tmpListVariableImageItem = _currentTemplate.ContentTemplate.ItemsList.Where(_item => _item.GetType().Name == nameof(VariableImageItem) && _item.ItemSize.Equals(_itemSize.ItemSize) && _item.ItemAngle.Equals(_itemSize.ItemAngle) && ((VariableImageItem)_item).ImageOrientation.Equals(_itemSize.ImageOrientation) && _item.LayoutPosition.Equals(_itemSize.LayoutPosition)).ToList();
+                    // This filter tests every key of the group, CropMethod included, so each item
+                    // is drawn once, with its own crop.
+                    var _tmpListVariableImageItem = _currentTemplate.ContentTemplate.ItemsList.Where(_item => _item.GetType().Name == nameof(VariableImageItem) && _item.ItemSize.Equals(_itemSize.ItemSize) && _item.ItemAngle.Equals(_itemSize.ItemAngle) && ((VariableImageItem)_item).ImageOrientation.Equals(_itemSize.ImageOrientation) && _item.LayoutPosition.Equals(_itemSize.LayoutPosition) && _item.CropMethod == _itemSize.CropMethod).ToList();
                     try
                     {
                         // The value passed here is always 0. It is a local variable, so any value
@@ -581,7 +579,7 @@ namespace DalnoLin.Core.Classes
                         foreach (var _itemSize in _allDimVariableImageItemSameLayout)
                         {
                             Log.Info(string.Format($"----- Section VariableImageItem - Traitement des tailles : {_itemSize.ItemSize} -- {_itemSize.ImageOrientation}"));
-                            var _tmpListVariableImageItem = _currentTemplate.ContentTemplate.ItemsList.Where(_item => _item.GetType().Name == nameof(VariableImageItem) && _item.ItemSize.Equals(_itemSize.ItemSize) && _item.ItemAngle.Equals(_itemSize.ItemAngle) && ((VariableImageItem)_item).ImageOrientation.Equals(_itemSize.ImageOrientation) && _item.LayoutPosition.Equals(_itemSize.LayoutPosition)).ToList();
+                            var _tmpListVariableImageItem = _currentTemplate.ContentTemplate.ItemsList.Where(_item => _item.GetType().Name == nameof(VariableImageItem) && _item.ItemSize.Equals(_itemSize.ItemSize) && _item.ItemAngle.Equals(_itemSize.ItemAngle) && ((VariableImageItem)_item).ImageOrientation.Equals(_itemSize.ImageOrientation) && _item.LayoutPosition.Equals(_itemSize.LayoutPosition) && _item.CropMethod == _itemSize.CropMethod).ToList();
                             try
                             {
                                 int _rotationOrientation = 0;

@@ -93,7 +93,7 @@ namespace DalnoLin.Core.Classes
 
             //Téléchargement de la liste des modèles disponibles
             string _resultLst = NetServiceProvider.GetData(ServiceProvider.Settings.Site + "/templates/lstTemplates.json");
-            if (_resultLst != null)
+            if (!string.IsNullOrEmpty(_resultLst))
             {
                 foreach (var _item in JsonConvert.DeserializeObject<List<NetTemplateItem>>(_resultLst))
                 {
