@@ -373,7 +373,7 @@ namespace DalnoLin.Core.Classes
                       ToMagickWeight(SelectedTypeface.Weight),
                       ToMagickStretch(SelectedTypeface.Stretch))
                 .FontPointSize(finalFontSizePt) // taille corrigée
-                .FillColor(new MagickColor(0, 0, 0));
+                .FillColor(BitmapTool.ToCanvasColor(_canvas, new MagickColor(0, 0, 0))); // noir dans l'espace de la page (CMJN)
 
             // Moves the origin to (x, y) so the rotation turns the text about its anchor, then
             // moves it back for later drawables.

@@ -154,7 +154,9 @@ namespace DalnoLin.Core.Classes
                         break;
                 }
 
-                // Composited with Over so transparent parts of the photo keep the canvas beneath.
+                // The photo takes the canvas colour space first (the page is CMYK), then is
+                // composited with Over so transparent parts of the photo keep the canvas beneath.
+                img.ColorSpace = _canvas.ColorSpace;
                 _canvas.Composite(img, BitmapTool.ConvertMillimetersToPixels(posX, 300), BitmapTool.ConvertMillimetersToPixels(posY, 300), CompositeOperator.Over);
             }
         }

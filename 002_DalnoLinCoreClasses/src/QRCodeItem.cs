@@ -30,6 +30,7 @@ namespace DalnoLin.Core.Classes
             using (MagickImage _qrCode = new MagickImage(GetQRCodePng()))
             {
                 BitmapTool.ResizeMagickImage(_qrCode, ItemSize.Width, ItemSize.Height);
+                _qrCode.ColorSpace = _canvas.ColorSpace;
                 _canvas.Composite(_qrCode, BitmapTool.ConvertMillimetersToPixels(ItemPosition.X, 300), BitmapTool.ConvertMillimetersToPixels(ItemPosition.Y, 300), CompositeOperator.Over);
             }
         }

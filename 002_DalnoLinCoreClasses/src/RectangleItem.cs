@@ -16,7 +16,7 @@ namespace DalnoLin.Core.Classes
         public override void ExecuteOnParent(MagickImage _canvas)
         {
             new Drawables()
-                .FillColor(MagickColor.FromRgb(RectangleColor.Red, RectangleColor.Green, RectangleColor.Blue))
+                .FillColor(BitmapTool.ToCanvasColor(_canvas, MagickColor.FromRgb(RectangleColor.Red, RectangleColor.Green, RectangleColor.Blue)))
                 .Translation(BitmapTool.ConvertMillimetersToPixels(ItemPosition.X, 300), BitmapTool.ConvertMillimetersToPixels(ItemPosition.Y, 300))
                 .Rotation(ItemAngle)
                 .Rectangle(0, 0, BitmapTool.ConvertMillimetersToPixels(ItemSize.Width, 300) - 1, BitmapTool.ConvertMillimetersToPixels(ItemSize.Height, 300) - 1)

@@ -15,7 +15,7 @@ namespace DalnoLin.Servers
     {
         private readonly string m_outboxFolder;
 
-        public MailService(string outboxFolder)
+        public MailService(string outboxFolder, int port = 0) : base(port)
         {
             m_outboxFolder = outboxFolder;
             Directory.CreateDirectory(outboxFolder);

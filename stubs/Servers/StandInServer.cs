@@ -12,13 +12,16 @@ namespace DalnoLin.Servers
     {
         private readonly HttpListener m_listener = new HttpListener();
 
-        protected StandInServer()
+        /// <param name="port">0 takes a free port (the system picks it), else this one.</param>
+        protected StandInServer(int port = 0)
         {
-            // Port 0 lets the system pick a free port, which the listener then takes.
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
 
             Url = "http://127.0.0.1:" + port;
             m_listener.Prefixes.Add(Url + "/");

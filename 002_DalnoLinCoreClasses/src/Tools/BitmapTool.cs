@@ -65,6 +65,18 @@ namespace DalnoLin.Core.Tools
         }
 
         /// <summary>
+        /// Couleur RVB exprimée dans l'espace de couleur de la page (CMJN), pour dessiner dessus.
+        /// </summary>
+        public static IMagickColor<byte> ToCanvasColor(MagickImage _canvas, IMagickColor<byte> _color)
+        {
+            using (MagickImage _pixel = new MagickImage(_color, 1, 1))
+            {
+                _pixel.ColorSpace = _canvas.ColorSpace;
+                return _pixel.GetPixels().GetPixel(0, 0).ToColor();
+            }
+        }
+
+        /// <summary>
         /// Lit l'image par un flux (le fichier n'est pas verrouillé), l'oriente selon l'EXIF, puis la
         /// tourne de _rotation degrés.
         /// </summary>
@@ -112,8 +124,9 @@ namespace DalnoLin.Core.Tools
         public static void addWatermarkToMagick(MagickImage _canvas, SizeStruct _paperSize)
         {
             new Drawables()
+                .Font("Arial")
                 .FontPointSize(_paperSize.Width / 12 / 0.3528)
-                .FillColor(new MagickColor(128, 128, 128, 96))
+                .FillColor(ToCanvasColor(_canvas, new MagickColor(128, 128, 128, 96)))
                 .TextAlignment(TextAlignment.Center)
                 .Translation(_canvas.Width / 2.0, _canvas.Height / 2.0)
                 .Rotation(-Math.Atan2(_paperSize.Height, _paperSize.Width) * 180 / Math.PI)
