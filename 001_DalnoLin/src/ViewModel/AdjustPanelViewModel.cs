@@ -42,10 +42,10 @@ public class AdjustPanelViewModel : ObservableObject
 			Log.Debug(" --- Appliquer les valeurs !");
 			
 			// Only items whose runtime type name is exactly VariableImageItem and whose filter is
-			// Photo get the panel values; Item must be set first.
+			// BlackAndWhite get the panel values; Item must be set first.
 			foreach (var templateItem in Item.ContentTemplate.ItemsList.Where(p => p.GetType().Name == "VariableImageItem").ToList())
 			{
-				if (((VariableImageItem)templateItem).ImgFilter == ImageFilter.Photo)
+				if (((VariableImageItem)templateItem).ImgFilter == ImageFilter.BlackAndWhite)
 				{
 					((VariableImageItem)templateItem).Adjust.Constrast = Contrast;
 					((VariableImageItem)templateItem).Adjust.Brightness = Brightness;
@@ -64,7 +64,7 @@ public class AdjustPanelViewModel : ObservableObject
 			Contrast = SaveAdjust.Constrast;
 			foreach (var templateItem in Item.ContentTemplate.ItemsList.Where(p => p.GetType().Name == "VariableImageItem").ToList())
 			{
-				if (((VariableImageItem)templateItem).ImgFilter == ImageFilter.Photo)
+				if (((VariableImageItem)templateItem).ImgFilter == ImageFilter.BlackAndWhite)
 				{
 					((VariableImageItem)templateItem).Adjust.Constrast = Contrast;
 					((VariableImageItem)templateItem).Adjust.Brightness = Brightness;

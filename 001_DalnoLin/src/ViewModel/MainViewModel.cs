@@ -88,7 +88,6 @@ namespace DalnoLin.ViewModel
         {
                 IsBetaVersion = false;
                 IsStep3Activated = false;
-                m_previewImage = new BitmapImage();
 
                 // The badge counts come from AuthorizeTemplateList, not from the TemplateList
                 // shown by ListTemplate.

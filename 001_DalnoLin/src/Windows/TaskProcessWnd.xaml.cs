@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Async;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
@@ -16,7 +15,6 @@ using DalnoLin.Core.Classes;
 using DalnoLin.Core.Interfaces;
 using DalnoLin.Devices;
 using DalnoLin.ViewModel;
-using DialogResult = System.Windows.Forms.DialogResult;
 using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;
 
 namespace DalnoLin.Windows;
@@ -151,7 +149,7 @@ public partial class TaskProcessWnd : MetroWindow, IWindow, INotifyPropertyChang
                 {
                     // Photos run concurrently, so progress callbacks can come from worker threads
                     // in any order.
-                    await ServiceProvider.Branding.PhotoList.ParallelForEachAsync(async (_photoObject) =>
+                    await ServiceProvider.Branding.PhotoList.ForEachAsync(Environment.ProcessorCount, async (_photoObject) =>
                     {
                         // Raise the exception if we received a cancellation request.
                         _cts.Token.ThrowIfCancellationRequested();
@@ -163,7 +161,7 @@ public partial class TaskProcessWnd : MetroWindow, IWindow, INotifyPropertyChang
                             this.m_viewModel.ModeRGB);
                         // Progress counts every finished photo, whatever its result.
                         this.OnWorkerInProgress(result.Message);
-                    }, 0, _cts.Token);
+                    });
                 }
                 catch (OperationCanceledException)
                 {
@@ -289,7 +287,7 @@ public partial class TaskProcessWnd : MetroWindow, IWindow, INotifyPropertyChang
         folderBrowserDialog.ShowNewFolderButton = true;
         var dialogResult = folderBrowserDialog.ShowDialog();
         // On Cancel the previous folder is kept; the box is refreshed either way.
-        if (dialogResult == DialogResult.OK)
+        if (dialogResult == System.Windows.Forms.DialogResult.OK)
         {
             ServiceProvider.Settings.DestDirectory = folderBrowserDialog.SelectedPath;
         }
