@@ -125,7 +125,7 @@ namespace DalnoLin.Core.Tools
         {
             new Drawables()
                 .Font("Arial")
-                .FontPointSize(_paperSize.Width / 12 / 0.3528)
+                .FontPointSize(ConvertMillimetersToPixels(_paperSize.Width / 12, 300)) // Magick dessine les points à 72 dpi : 1 point = 1 pixel
                 .FillColor(ToCanvasColor(_canvas, new MagickColor(128, 128, 128, 96)))
                 .TextAlignment(TextAlignment.Center)
                 .Translation(_canvas.Width / 2.0, _canvas.Height / 2.0)
