@@ -24,7 +24,7 @@ namespace DalnoLin.Core.Classes.Providers
 
         /// <summary>
         /// Lit licence.xml ; sans lui, enregistre une nouvelle installation (en essai) sur le serveur
-        /// et garde la fiche que le serveur renvoie. Faux si le serveur refuse ou ne répond pas.
+        /// puis garde la fiche que le serveur renvoie. Faux si le serveur refuse ou ne répond pas.
         /// </summary>
         public bool GetLocalSoftwareInfos()
         {
@@ -51,14 +51,8 @@ namespace DalnoLin.Core.Classes.Providers
                 {
                     return false;
                 }
-                SoftwareProperties _serverProperties = WebServicesApiClient.GetSoftwareInfos(_installation.UniqueID, m_softwareName, _installation.Name);
-                if (_serverProperties == null)
-                {
-                    return false;
-                }
-                SoftwareProperties = _serverProperties;
-                SaveLocalSoftwareInfos();
-                return true;
+                SoftwareProperties = _installation;
+                return UpdateSoftwareProperties();
             }
             catch (Exception ex)
             {
@@ -85,7 +79,8 @@ namespace DalnoLin.Core.Classes.Providers
         }
 
         /// <summary>
-        /// Relit la fiche du serveur et la garde (avec le même UniqueID) ; faux sans réponse valable.
+        /// Relit la fiche du serveur et la garde (GetSoftwareInfos y remet le même UniqueID) ;
+        /// faux sans réponse valable.
         /// </summary>
         public bool UpdateSoftwareProperties()
         {
@@ -96,7 +91,6 @@ namespace DalnoLin.Core.Classes.Providers
                 {
                     return false;
                 }
-                _serverProperties.UniqueID = SoftwareProperties.UniqueID;
                 SoftwareProperties = _serverProperties;
                 SaveLocalSoftwareInfos();
                 return true;
