@@ -364,7 +364,7 @@ namespace DalnoLin.Core.Classes
             double ratio = SizeMM / textHeightMm;             // facteur pour corriger
 
             // Appliquer correction : recalcul des points
-            double finalFontSizePt = SizeMM / 0.3528 * ratio;
+            double finalFontSizePt = 14.2 * ratio;
 
             // --- Dessin avec Drawables ---
             var drawables = new Drawables()
