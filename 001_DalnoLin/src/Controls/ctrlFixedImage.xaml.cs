@@ -28,7 +28,7 @@ namespace DalnoLin.Controls
             OpenFileDialog dlg= new OpenFileDialog();
 
             // Set filter for file extension and default file extension
-            dlg.Filter = "Image Files (*.jpeg)|*.jpg|All Files (*.*)|*.*";
+            dlg.Filter = "Image Files (*.jpg, *.jpeg)|*.jpg;*.jpeg|All Files (*.*)|*.*";
             dlg.Title = "Sélectionner l'image fixe";
 
             // Display OpenFileDialog by calling ShowDialog method
@@ -42,8 +42,8 @@ namespace DalnoLin.Controls
                 string _nomItem = (DataContext as FixedImageItem).LabelItem;
                 try
                 {
-                    (this.DataContext as FixedImageItem).ImagePath = dlg.FileName;
                     BitmapImage imgSrc = new BitmapImage(new Uri(dlg.FileName));
+                    (this.DataContext as FixedImageItem).ImagePath = dlg.FileName;
                     imgProperty.Source = imgSrc;
                     // The preview is always shown at 300 x 200, whatever size the image is.
                     imgProperty.Width = 300;

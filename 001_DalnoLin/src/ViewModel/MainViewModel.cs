@@ -151,11 +151,10 @@ namespace DalnoLin.ViewModel
                 return m_nbNewTemplates;
             }
             
-            // Only NbBadged is notified here, so a binding on NbNewTemplates itself is not told of
-            // the change.
             set
             {
                 m_nbNewTemplates = value;
+                OnPropertyChanged("NbNewTemplates");
                 OnPropertyChanged("NbBadged");
 
             }

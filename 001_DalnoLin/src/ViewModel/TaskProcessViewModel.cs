@@ -250,19 +250,20 @@ namespace DalnoLin.ViewModel
 
         #endregion
 
-        /// <summary>
-        /// Each failed check appends a line here and nothing in this class clears it, so Error
-        /// still holds messages from earlier checks. 2000 is only the initial capacity.
-        /// </summary>
-        StringBuilder combinedError = new StringBuilder(2000);
-
         #region IDataErrorInfo
 
         public string Error
         {
             get
             {
-               return combinedError.ToString();
+                // Rebuilt from the current values on each read: one line per field that fails its check.
+                var combinedError = new StringBuilder();
+                foreach (var columnName in new[] { "TaskName", "DirectoryName", "SuffixValue" })
+                {
+                    if (this[columnName] != null)
+                        combinedError.Append(this[columnName] + "\r\n");
+                }
+                return combinedError.ToString();
             }
         }
 
@@ -283,21 +284,18 @@ namespace DalnoLin.ViewModel
                         if (string.IsNullOrEmpty(TaskName) && IsTaskEnable)
                         {
                             result = TranslationStrings.RequiredField;
-                            combinedError.Append(result+"\r\n");
                         }
                         break;
                     case "DirectoryName":
                         if (string.IsNullOrEmpty(DirectoryName))
                         {
                             result = TranslationStrings.RequiredField;
-                            combinedError.Append(result+"\r\n");
                         }
                         break;
                     case "SuffixValue":
                         if (string.IsNullOrEmpty(SuffixValue) && IsTaskEnable == false)
                         {
                             result = TranslationStrings.RequiredField;
-                            combinedError.Append(result+"\r\n");
                         }
                         break;
                 }

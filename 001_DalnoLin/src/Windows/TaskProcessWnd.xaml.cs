@@ -143,7 +143,10 @@ public partial class TaskProcessWnd : MetroWindow, IWindow, INotifyPropertyChang
                     this._cts.Cancel();
                 }
 
-                this._cts = new CancellationTokenSource();
+                // Each run keeps its own source: a run stopped and replaced by a newer one must not
+                // dispose the newer source, nor end the window while the newer run goes on.
+                var cts = new CancellationTokenSource();
+                this._cts = cts;
                 this.m_viewModel.StartTimer();
                 try
                 {
@@ -152,7 +155,7 @@ public partial class TaskProcessWnd : MetroWindow, IWindow, INotifyPropertyChang
                     await ServiceProvider.Branding.PhotoList.ForEachAsync(Environment.ProcessorCount, async (_photoObject) =>
                     {
                         // Raise the exception if we received a cancellation request.
-                        _cts.Token.ThrowIfCancellationRequested();
+                        cts.Token.ThrowIfCancellationRequested();
 
                         var result = await _photoObject.ProcessTemplateAsync(
                             ServiceProvider.TemplateManager.CurrentTemplate,  // template
@@ -165,15 +168,25 @@ public partial class TaskProcessWnd : MetroWindow, IWindow, INotifyPropertyChang
                 }
                 catch (OperationCanceledException)
                 {
+                    if (this._cts != cts)
+                    {
+                        return;
+                    }
+
                     this.OnWorkerMethodComplete(TranslationStrings.ProcessingCancelled);
                 }
                 finally
                 {
-                    _cts.Dispose();
+                    cts.Dispose();
+                }
+
+                if (this._cts != cts)
+                {
+                    return;
                 }
 
                 // Reached after both normal completion and cancellation, so the report, end
-                // message, folder opening and closing always follow a run.
+                // message, folder opening and closing follow the latest run.
                 this.WriteDumpFile();
 
                 this.OnWorkerMethodComplete(TranslationStrings.ProcessingEnded);
