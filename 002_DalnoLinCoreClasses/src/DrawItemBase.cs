@@ -2,6 +2,7 @@ using DalnoLin.Devices.Classes;
 using ImageMagick;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Runtime.Serialization;
 
 namespace DalnoLin.Core.Classes
 {
@@ -44,6 +45,13 @@ namespace DalnoLin.Core.Classes
         {
             get => m_itemsList;
             set => m_itemsList = value ?? new List<DrawItemBase>();
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            // Items of a kind unknown to JsonDrawItemConverter are read as null: the template loads without them.
+            m_itemsList.RemoveAll(_item => _item == null);
         }
     }
 }

@@ -241,9 +241,8 @@ namespace DalnoLin.Core.Classes
 
                 string[] drawingItem = m_fontDescription.Split('|');
                 string fontName = drawingItem[0];
-                // A description without a '|' throws here; the outer catch logs it and keeps the
-                // first installed font.
-                string sizeText = drawingItem[1];
+                // A description without a '|' has no size, which then falls back to 2 mm.
+                string sizeText = drawingItem.Length > 1 ? drawingItem[1] : "";
 
                 string fontStyle = drawingItem.Length > 2 ? drawingItem[2] : "Normal";
                 string fontWeight = drawingItem.Length > 3 ? drawingItem[3] : "Normal";
@@ -275,12 +274,6 @@ namespace DalnoLin.Core.Classes
 
                     // Typeface pour Magick.NET
                     SelectedTypeface = new Typeface(selectedFont, style, weight, stretch);
-
-                    // A size that is not an integer falls back to 2 mm.
-                    if (!int.TryParse(sizeText, out int sizeMM))
-                        sizeMM = 2;
-
-                    SizeMM = sizeMM;
                 }
                 else
                 {
@@ -291,6 +284,12 @@ namespace DalnoLin.Core.Classes
 
                     Log.Debug("Police non trouvée : " + fontName);
                 }
+
+                // A size that is not an integer falls back to 2 mm, whether the font is found or not.
+                if (!int.TryParse(sizeText, out int sizeMM))
+                    sizeMM = 2;
+
+                SizeMM = sizeMM;
             }
             catch (Exception ex)
             {

@@ -93,7 +93,7 @@ namespace DalnoLin.Core.Classes
                });
 
             //create some image attributes
-            System.Drawing.Imaging.ImageAttributes attributes = new System.Drawing.Imaging.ImageAttributes();
+            using System.Drawing.Imaging.ImageAttributes attributes = new System.Drawing.Imaging.ImageAttributes();
 
             //set the color matrix attribute
             attributes.SetColorMatrix(colorMatrix);
@@ -103,10 +103,7 @@ namespace DalnoLin.Core.Classes
             g.DrawImage(original, new System.Drawing.Rectangle(0, 0, original.Width, original.Height),
                0, 0, original.Width, original.Height, System.Drawing.GraphicsUnit.Pixel, attributes);
 
-            //dispose the Graphics object
-
-            g.Dispose();
-
+            // g belongs to the caller, who goes on drawing with it: it is not disposed here.
             return original;
         }
 

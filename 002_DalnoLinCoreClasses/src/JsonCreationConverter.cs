@@ -21,6 +21,11 @@ namespace DalnoLin.Core.Classes
         {
             JObject jsonObject = JObject.Load(reader);
             T target = Create(objectType, jsonObject);
+            // An object of a kind that Create does not know is read as null and not populated.
+            if (target == null)
+            {
+                return null;
+            }
             // Populate needs a fresh reader over the already loaded object because the original
             // reader has been consumed.
             serializer.Populate(jsonObject.CreateReader(), target);

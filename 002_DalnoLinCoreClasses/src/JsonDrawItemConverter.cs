@@ -31,7 +31,7 @@ namespace DalnoLin.Core.Classes
                     return new RectangleItem();
                 case "QRCodeItem":
                     return new QRCodeItem();
-                // An unknown type returns null, and ReadJson then fails populating it.
+                // An unknown type returns null: ReadJson gives null, which DrawItemList leaves out.
                 default:
                     return null;
 

@@ -64,8 +64,9 @@ namespace DalnoLin.Core.Classes
                     Directory.CreateDirectory(destDir);
                 }
 
-                // Overwrites an existing file of the same name; the temporary copy stays behind.
+                // Overwrites an existing file of the same name, then deletes the temporary copy.
                 File.Copy(file, Path.Combine(destDir, destFile), true);
+                File.Delete(file);
                 return true;
             }
             return false;

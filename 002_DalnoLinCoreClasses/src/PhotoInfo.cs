@@ -258,13 +258,13 @@ namespace DalnoLin.Core.Classes
                             }
                         }
                     }
-                    catch (System.OutOfMemoryException _exOutOfMemoryException)
+                    catch (Exception _exLoadException)
                     {
                         ErrorReason = "Problème de lecture du fichier ==> trop volumineux ou corrompu !";
-                        Log.Error(_exOutOfMemoryException);
-                        // Only OutOfMemoryException aborts the page, and it returns null whether
-                        // or not the call was a save. Any other exception from the load or the
-                        // transform leaves this method uncaught.
+                        Log.Error(_exLoadException);
+                        // A photo that cannot be read (out of memory, or a corrupt file that
+                        // Magick.NET refuses) aborts the page, and it returns null whether or not
+                        // the call was a save.
                         return null;
                     }
                 }
@@ -638,10 +638,10 @@ namespace DalnoLin.Core.Classes
                                     }
                                 }
                             }
-                            catch (System.OutOfMemoryException _exOutOfMemoryException)
+                            catch (Exception _exLoadException)
                             {
                                 ErrorReason = "Problème de lecture du fichier ==> trop volumineux ou corrompu !";
-                                Log.Error(_exOutOfMemoryException);
+                                Log.Error(_exLoadException);
                                 return null;
                             }
                         }
@@ -881,14 +881,15 @@ namespace DalnoLin.Core.Classes
             {
                 Log.Info("Application modèle : " + _currentTemplate.TemplateLabel);
 
-                // on fait le traitement
+                // on fait le traitement ; ErrorReason ne garde que l'erreur de ce traitement
+                ErrorReason = null;
                 DoProcess(true, _currentTemplate, _outputOptions, _destDirectory, _modeRGB);
 
-                // on retourne un resultat traité
+                // on retourne un resultat traité, ou l'erreur qui l'a empêché
                 _result = new ResultProcessing()
                 {
-                    ErrorCode = 0,
-                    Message = "Fichier : " + FileName + " traité...",
+                    ErrorCode = string.IsNullOrEmpty(ErrorReason) ? 0 : 1,
+                    Message = string.IsNullOrEmpty(ErrorReason) ? "Fichier : " + FileName + " traité..." : "Fichier : " + FileName + " non traité : " + ErrorReason,
                 };
 
             });

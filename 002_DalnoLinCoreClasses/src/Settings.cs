@@ -194,7 +194,7 @@ namespace DalnoLin.Core.Classes
                 if (File.Exists(fileName))
                 {
                     XmlSerializer xs = new XmlSerializer(typeof(Settings));
-                    FileStream readStream = new FileStream(fileName, FileMode.Open);
+                    using FileStream readStream = new FileStream(fileName, FileMode.Open);
                     defaultSettings = (Settings)xs.Deserialize(readStream);
                     readStream.Close();
                 }

@@ -46,7 +46,8 @@ namespace DalnoLin.Core.Classes
         public string ImagePath {
             get
             {
-                return Path.Combine(ServiceProvider.Settings.PreviewFolder, this.URLPreviewTemplate);
+                // A template without a preview has no image path (the serializer reads it on save).
+                return this.URLPreviewTemplate == null ? null : Path.Combine(ServiceProvider.Settings.PreviewFolder, this.URLPreviewTemplate);
             }
         }
         

@@ -204,6 +204,7 @@ namespace DalnoLin.Core.Classes
 
                         AddOrUpdateTemplate(template);
                     }
+                    File.Delete(_pathFile);
 
                     //Téléchargement des images souhaitées (ticket client, par exemple)
                     if (item.EmbeddedResources != null)

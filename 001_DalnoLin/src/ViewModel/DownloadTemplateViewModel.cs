@@ -170,6 +170,7 @@ internal class DownloadTemplateViewModel : ObservableObject
 
 					ServiceProvider.TemplateManager.AddOrUpdateTemplate(_templateItem);
 				}
+				File.Delete(_fileUrl);
 
 				if (itemTemplate.EmbeddedResources != null)
 				{
