@@ -416,7 +416,7 @@ namespace DalnoLin
                 }
                 catch (Exception exception)
                 {
-                    // A photo that cannot be read throws here: the user is told as for a null result.
+                    // Any other rendering failure throws here: the user is told as for a null result.
                     DalnoLin.Devices.Log.Error("Erreur lors de la génération de l'aperçu", exception);
                     MessageBox.Show("Un problème est survenue lors de la génération de l'aperçu." + Environment.NewLine +
                                    "Il se peut que le fichier lu en entrée soit corrompu ou bloqué par un autre processus.", "Erreur lors de la génération de l'aperçu !", MessageBoxButton.OK, MessageBoxImage.Error);

@@ -902,7 +902,7 @@ namespace DalnoLin.Core.Classes
             Log.Info("- Simulation modèle : " + _currentTemplate.TemplateLabel);
 
             // This renders without saving and returns a BitmapImage of the page, or null when the
-            // photo could not be loaded because of an out-of-memory error.
+            // photo could not be loaded (out of memory, or a file that cannot be read).
             return DoProcess(false, _currentTemplate, _outputOptions,_destDirectory);     
 
         }
