@@ -94,22 +94,22 @@ namespace DalnoLin.Core.Classes
                 switch (ServiceProvider.Settings.ChooseFileNameDirection)
                 {
                     case "H":
-                        _newMarginY = 4;
+                        _newMarginX = 4;
                         // With "H" the strip is added on the right side and the text is turned by
                         // -90 degrees. For example, with Width 100 the text x is 100+4-2 = 102 mm,
                         // which places it in the middle of the 4 mm strip.
-                        _newFileNameX = _currentTemplate.PaperTemplate.PaperSize.Width + _newMarginY - 2;
+                        _newFileNameX = _currentTemplate.PaperTemplate.PaperSize.Width + _newMarginX - 2;
                         _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height - 2;
                         _angleText = -90;
                         break;
 
                     case "W":
-                        _newMarginX = 4;
+                        _newMarginY = 4;
                         _newFileNameX = 2;
                         // With "W" the strip is added at the bottom and the text stays horizontal.
                         // For example, with Height 150 the text y is 150+4-2 = 152 mm.
-                        _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height + _newMarginX - 2;
-                        _angleText = default(int);
+                        _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height + _newMarginY - 2;
+                        _angleText = 0;
                         break;
 
                     // Any other value, including null, falls back to the paper orientation:
@@ -118,17 +118,17 @@ namespace DalnoLin.Core.Classes
                     default:
                         if (_originalOrientation == PaperOrientation.Portrait)
                         {
-                            _newMarginY = 4;
-                            _newFileNameX = _currentTemplate.PaperTemplate.PaperSize.Width + _newMarginY - 2;
+                            _newMarginX = 4;
+                            _newFileNameX = _currentTemplate.PaperTemplate.PaperSize.Width + _newMarginX - 2;
                             _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height - 2;
                             _angleText = -90;
                         }
                         else
                         {
-                            _newMarginX = 4;
+                            _newMarginY = 4;
                             _newFileNameX = 2;
-                            _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height + _newMarginX - 2;
-                            _angleText = default(int);
+                            _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height + _newMarginY - 2;
+                            _angleText = 0;
                         }
                         break;
                 }
@@ -136,14 +136,13 @@ namespace DalnoLin.Core.Classes
 
             #region --- Creation du DrawingContext et rectangle background ---
 
-            // Page size in pixels is taken at 300 dpi. The margin variables are crossed here:
-            // _newMarginY widens the page and _newMarginX makes it taller. For example, a 100 x
-            // 150 mm page with direction "H" becomes (100+4) x 150 mm, about 1228 x 1772 px at 300
-            // dpi.
-            int _tmpPixelX1 = BitmapTool.ConvertMillimetersToPixels(_currentTemplate.PaperTemplate.PaperSize.Width + _newMarginY, 300);
-            int _tmpPixelY1 = BitmapTool.ConvertMillimetersToPixels(_currentTemplate.PaperTemplate.PaperSize.Height + _newMarginX, 300);
+            // Page size in pixels is taken at 300 dpi: _newMarginX widens the page and _newMarginY
+            // makes it taller. For example, a 100 x 150 mm page with direction "H" becomes
+            // (100+4) x 150 mm, about 1228 x 1772 px at 300 dpi.
+            int _pagePixelWidth = BitmapTool.ConvertMillimetersToPixels(_currentTemplate.PaperTemplate.PaperSize.Width + _newMarginX, 300);
+            int _pagePixelHeight = BitmapTool.ConvertMillimetersToPixels(_currentTemplate.PaperTemplate.PaperSize.Height + _newMarginY, 300);
 
-            using MagickImage _finalMagickImage = BitmapTool.CreateTargetImageCMYK(_tmpPixelX1, _tmpPixelY1, _currentTemplate.BackgroundColor);
+            using MagickImage _finalMagickImage = BitmapTool.CreateTargetImageCMYK(_pagePixelWidth, _pagePixelHeight, _currentTemplate.BackgroundColor);
             
 
             #endregion
@@ -157,7 +156,7 @@ namespace DalnoLin.Core.Classes
             var _tmpListAllLayout = _currentTemplate.ContentTemplate.ItemsList.Select(_item => _item.LayoutPosition).GroupBy(grp => grp).Select(grp => grp.First()).Select(_obj => new { LayoutPosition = _obj }).OrderByDescending(_obj => _obj.LayoutPosition).ToList();
             foreach (var _layout in _tmpListAllLayout)
             {
-                Log.Info(string.Format($"---- Traitement de la couche n° {_layout.LayoutPosition}"));
+                Log.Info($"---- Traitement de la couche n° {_layout.LayoutPosition}");
 
                 var _tmpListVariableImageItemSameLayout = _currentTemplate.ContentTemplate.ItemsList.Where(_drawItem => _drawItem.GetType().Name == nameof(VariableImageItem) && _drawItem.LayoutPosition.Equals(_layout.LayoutPosition));
                 // Variable image items on this layer are grouped by size, orientation, angle, crop
@@ -173,31 +172,19 @@ namespace DalnoLin.Core.Classes
                         ImageOrientation = ((VariableImageItem)_obj).ImageOrientation,
                         ItemAngle = _obj.ItemAngle,
                         CropMethod = _obj.CropMethod
-                    }).Select(_item => new
-                    {
-                        LayoutPosition = _item.LayoutPosition,
-                        ItemSize = _item.ItemSize,
-                        ImageOrientation = _item.ImageOrientation,
-                        ItemAngle = _item.ItemAngle,
-                        CropMethod = _item.CropMethod
                     })
                     .GroupBy(_item => _item)
-                    .Select(_item => new { LayoutPosition = _item.Key.LayoutPosition, ItemSize = _item.Key.ItemSize, ImageOrientation = _item.Key.ImageOrientation, ItemAngle = _item.Key.ItemAngle, CropMethod = _item.Key.CropMethod })
-                    .GroupBy(grp => grp)
                     .Select(grp => grp.First())
                     .ToList();
                 foreach (var _itemSize in _allDimVariableImageItemSameLayout)
                 {
-                    Log.Info(string.Format($"----- Section VariableImageItem - Traitement des tailles : {_itemSize.ItemSize} -- {_itemSize.ImageOrientation}"));
+                    Log.Info($"----- Section VariableImageItem - Traitement des tailles : {_itemSize.ItemSize} -- {_itemSize.ImageOrientation}");
                     // This filter tests every key of the group, CropMethod included, so each item
                     // is drawn once, with its own crop.
                     var _tmpListVariableImageItem = _currentTemplate.ContentTemplate.ItemsList.Where(_item => _item.GetType().Name == nameof(VariableImageItem) && _item.ItemSize.Equals(_itemSize.ItemSize) && _item.ItemAngle.Equals(_itemSize.ItemAngle) && ((VariableImageItem)_item).ImageOrientation.Equals(_itemSize.ImageOrientation) && _item.LayoutPosition.Equals(_itemSize.LayoutPosition) && _item.CropMethod == _itemSize.CropMethod).ToList();
                     try
                     {
-                        // The value passed here is always 0. It is a local variable, so any value
-                        // the loader gives back for it is not used afterwards.
-                        int _rotationOrientation = 0;
-                        using (MagickImage _tmpMagickImage = BitmapTool.LoadMagickImageSafely(FullFileName, _rotationOrientation))
+                        using (MagickImage _tmpMagickImage = BitmapTool.LoadMagickImageSafely(FullFileName, 0))
                         {
 
                             // --1-- On fait faire une rotation correspondante à celle de l'image
@@ -240,7 +227,7 @@ namespace DalnoLin.Core.Classes
                             BitmapTool.ResizeMagickImage(_tmpMagickImage, _itemSize.ItemSize.Width, _itemSize.ItemSize.Height);
 
                             // --4-- On applique l'angle de la ObjectVariableImage
-                            Log.Debug(string.Format($" ------- On doit avoir un angle de {_itemSize.ItemAngle} -------"));
+                            Log.Debug($" ------- On doit avoir un angle de {_itemSize.ItemAngle} -------");
                             // The item angle is applied last, after sizing, so rotation works on
                             // the final pixel size.
                             BitmapTool.RotateMagickImage(_tmpMagickImage, (float)_itemSize.ItemAngle);
@@ -272,7 +259,7 @@ namespace DalnoLin.Core.Classes
                 var _tmpListFixedImageItem = _currentTemplate.ContentTemplate.ItemsList.Where(_drawItem => _drawItem.GetType().Name == nameof(FixedImageItem) && _drawItem.LayoutPosition.Equals(_layout.LayoutPosition)).ToList();
                 foreach (FixedImageItem _item in _tmpListFixedImageItem)
                 {
-                    Log.Info(string.Format($"----- Section FixedImageItem - Traitement des tailles : {_item.ItemSize} -- {_item.ImageOrientation}"));
+                    Log.Info($"----- Section FixedImageItem - Traitement des tailles : {_item.ItemSize} -- {_item.ImageOrientation}");
                     if (!string.IsNullOrEmpty(_item.ImagePath))
                     {
                         try
@@ -288,8 +275,7 @@ namespace DalnoLin.Core.Classes
                             {
                                 _tmpFullFilePath = _item.ImagePath;
                             }
-                            int _rotationOrientation = 0;
-                            using (MagickImage _tmpMagickImage = BitmapTool.LoadMagickImageSafely(_tmpFullFilePath, _rotationOrientation))
+                            using (MagickImage _tmpMagickImage = BitmapTool.LoadMagickImageSafely(_tmpFullFilePath, 0))
                             {
 
                                 // --1-- On fait faire une rotation correspondante à celle de l'image
@@ -325,7 +311,7 @@ namespace DalnoLin.Core.Classes
                                 BitmapTool.ResizeMagickImage(_tmpMagickImage, _item.ItemSize.Width, _item.ItemSize.Height);
 
                                 // --4-- On applique l'angle de la ObjectVariableImage
-                                Log.Debug(string.Format($" ------- On doit avoir un angle de {_item.ItemAngle} -------"));
+                                Log.Debug($" ------- On doit avoir un angle de {_item.ItemAngle} -------");
                                 BitmapTool.RotateMagickImage(_tmpMagickImage, (float)_item.ItemAngle);
 
 
@@ -502,33 +488,33 @@ namespace DalnoLin.Core.Classes
                 switch (ServiceProvider.Settings.ChooseFileNameDirection)
                 {
                     case "H":
-                        _newMarginY = 4;
-                        _newFileNameX = _currentTemplate.PaperTemplate.PaperSize.Width + _newMarginY - 4;
+                        _newMarginX = 4;
+                        _newFileNameX = _currentTemplate.PaperTemplate.PaperSize.Width + _newMarginX - 4;
                         _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height - 2;
                         _angleText = -90;
                         break;
 
                     case "W":
-                        _newMarginX = 4;
+                        _newMarginY = 4;
                         _newFileNameX = 2;
-                        _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height + _newMarginX - 5;
-                        _angleText = default(int);
+                        _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height + _newMarginY - 5;
+                        _angleText = 0;
                         break;
 
                     default:
                         if (_originalOrientation == PaperOrientation.Portrait)
                         {
-                            _newMarginY = 4;
-                            _newFileNameX = _currentTemplate.PaperTemplate.PaperSize.Width + _newMarginY - 4;
+                            _newMarginX = 4;
+                            _newFileNameX = _currentTemplate.PaperTemplate.PaperSize.Width + _newMarginX - 4;
                             _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height - 2;
                             _angleText = -90;
                         }
                         else
                         {
-                            _newMarginX = 4;
+                            _newMarginY = 4;
                             _newFileNameX = 2;
-                            _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height + _newMarginX - 5;
-                            _angleText = default(int);
+                            _newFileNameY = _currentTemplate.PaperTemplate.PaperSize.Height + _newMarginY - 5;
+                            _angleText = 0;
                         }
                         break;
                 }
@@ -536,9 +522,9 @@ namespace DalnoLin.Core.Classes
 
             #region --- Creation du DrawingContext et rectangle background ---
 
-            int _tmpPixelX1 = BitmapTool.ConvertMillimetersToPixels(_currentTemplate.PaperTemplate.PaperSize.Width + _newMarginY, 300);
-            int _tmpPixelY1 = BitmapTool.ConvertMillimetersToPixels(_currentTemplate.PaperTemplate.PaperSize.Height + _newMarginX, 300);
-            using (System.Drawing.Bitmap newImage = BitmapTool.DrawFilledRectangle(_tmpPixelX1, _tmpPixelY1, _currentTemplate.BackgroundColor))
+            int _pagePixelWidth = BitmapTool.ConvertMillimetersToPixels(_currentTemplate.PaperTemplate.PaperSize.Width + _newMarginX, 300);
+            int _pagePixelHeight = BitmapTool.ConvertMillimetersToPixels(_currentTemplate.PaperTemplate.PaperSize.Height + _newMarginY, 300);
+            using (System.Drawing.Bitmap newImage = BitmapTool.DrawFilledRectangle(_pagePixelWidth, _pagePixelHeight, _currentTemplate.BackgroundColor))
             {
                 // The resolution is set to 300 dpi to match the millimetre-to-pixel conversion
                 // above, so millimetre-based drawing maps to the same pixels.
@@ -553,7 +539,7 @@ namespace DalnoLin.Core.Classes
                     var _tmpListAllLayout = _currentTemplate.ContentTemplate.ItemsList.Select(_item => _item.LayoutPosition).GroupBy(grp => grp).Select(grp => grp.First()).Select(_obj => new { LayoutPosition = _obj }).OrderByDescending(_obj => _obj.LayoutPosition).ToList();
                     foreach (var _layout in _tmpListAllLayout)
                     {
-                        Log.Info(string.Format($"---- Traitement de la couche n° {_layout.LayoutPosition}"));
+                        Log.Info($"---- Traitement de la couche n° {_layout.LayoutPosition}");
                         var _tmpListVariableImageItemSameLayout = _currentTemplate.ContentTemplate.ItemsList.Where(_drawItem => _drawItem.GetType().Name == nameof(VariableImageItem) && _drawItem.LayoutPosition.Equals(_layout.LayoutPosition));
                         var _allDimVariableImageItemSameLayout =
                             _tmpListVariableImageItemSameLayout.Select(_obj => new
@@ -563,27 +549,17 @@ namespace DalnoLin.Core.Classes
                                 ImageOrientation = ((VariableImageItem)_obj).ImageOrientation,
                                 ItemAngle = _obj.ItemAngle,
                                 CropMethod = _obj.CropMethod
-                            }).Select(_item => new
-                            {
-                                LayoutPosition = _item.LayoutPosition,
-                                ItemSize = _item.ItemSize,
-                                ImageOrientation = _item.ImageOrientation,
-                                ItemAngle = _item.ItemAngle,
-                                CropMethod = _item.CropMethod
                             })
                             .GroupBy(_item => _item)
-                            .Select(_item => new { LayoutPosition = _item.Key.LayoutPosition, ItemSize = _item.Key.ItemSize, ImageOrientation = _item.Key.ImageOrientation, ItemAngle = _item.Key.ItemAngle, CropMethod = _item.Key.CropMethod })
-                            .GroupBy(grp => grp)
                             .Select(grp => grp.First())
                             .ToList();
                         foreach (var _itemSize in _allDimVariableImageItemSameLayout)
                         {
-                            Log.Info(string.Format($"----- Section VariableImageItem - Traitement des tailles : {_itemSize.ItemSize} -- {_itemSize.ImageOrientation}"));
+                            Log.Info($"----- Section VariableImageItem - Traitement des tailles : {_itemSize.ItemSize} -- {_itemSize.ImageOrientation}");
                             var _tmpListVariableImageItem = _currentTemplate.ContentTemplate.ItemsList.Where(_item => _item.GetType().Name == nameof(VariableImageItem) && _item.ItemSize.Equals(_itemSize.ItemSize) && _item.ItemAngle.Equals(_itemSize.ItemAngle) && ((VariableImageItem)_item).ImageOrientation.Equals(_itemSize.ImageOrientation) && _item.LayoutPosition.Equals(_itemSize.LayoutPosition) && _item.CropMethod == _itemSize.CropMethod).ToList();
                             try
                             {
-                                int _rotationOrientation = 0;
-                                using (System.Drawing.Image _originalImage = BitmapTool.LoadImageSafely(FullFileName, _rotationOrientation))
+                                using (System.Drawing.Image _originalImage = BitmapTool.LoadImageSafely(FullFileName, 0))
                                 {
                                     // --1-- On fait faire une rotation correspondante à celle de l'image
                                     PaperOrientation _tmpImageOrientation;
@@ -616,21 +592,21 @@ namespace DalnoLin.Core.Classes
                                     }
 
                                     // --2-- On redimensionne (selon la méthode de recadrage demandée)
-                                    using (System.Drawing.Image _tmpImage = BitmapTool.CropImage(_originalImage, _itemSize.ItemSize.Width, _itemSize.ItemSize.Height, _itemSize.CropMethod))
+                                    using (System.Drawing.Image _croppedImage = BitmapTool.CropImage(_originalImage, _itemSize.ItemSize.Width, _itemSize.ItemSize.Height, _itemSize.CropMethod))
                                     {
                                         // --3-- On le redimensionne !!!! (au cm neuf)
-                                        using (System.Drawing.Bitmap _tmpImage2 = BitmapTool.ResizeImage(_tmpImage, _itemSize.ItemSize.Width, _itemSize.ItemSize.Height))
+                                        using (System.Drawing.Bitmap _resizedImage = BitmapTool.ResizeImage(_croppedImage, _itemSize.ItemSize.Width, _itemSize.ItemSize.Height))
                                         {
                                             // --4-- On applique l'angle de la ObjectVariableImage
-                                            Log.Debug(string.Format($" ------- On doit avoir un angle de {_itemSize.ItemAngle} -------"));
-                                            using (System.Drawing.Bitmap _tmpImage3 = BitmapTool.RotateImage(_tmpImage2, _itemSize.ItemAngle))
+                                            Log.Debug($" ------- On doit avoir un angle de {_itemSize.ItemAngle} -------");
+                                            using (System.Drawing.Bitmap _rotatedImage = BitmapTool.RotateImage(_resizedImage, _itemSize.ItemAngle))
                                             {
                                                 foreach (VariableImageItem _objectVariableImage in _tmpListVariableImageItem)
                                                 {
                                                     Log.Debug("----- Traitement de l'élément : " + _objectVariableImage.ItemName);
                                                     // Each item gets its own copy of the bitmap, because
-                                                    // _tmpImage3 is disposed when the using block ends.
-                                                    _objectVariableImage.ImageBitmap = (System.Drawing.Bitmap)_tmpImage3.Clone();
+                                                    // _rotatedImage is disposed when the using block ends.
+                                                    _objectVariableImage.ImageBitmap = (System.Drawing.Bitmap)_rotatedImage.Clone();
                                                     _objectVariableImage.Execute(_finalDrawingContext);
                                                 }
                                             }
@@ -649,7 +625,7 @@ namespace DalnoLin.Core.Classes
                         var _tmpListFixedImageItem = _currentTemplate.ContentTemplate.ItemsList.Where(_drawItem => _drawItem.GetType().Name == nameof(FixedImageItem) && _drawItem.LayoutPosition.Equals(_layout.LayoutPosition)).ToList();
                         foreach (FixedImageItem _item in _tmpListFixedImageItem)
                         {
-                            Log.Info(string.Format($"----- Section FixedImageItem - Traitement des tailles : {_item.ItemSize} -- {_item.ImageOrientation}"));
+                            Log.Info($"----- Section FixedImageItem - Traitement des tailles : {_item.ItemSize} -- {_item.ImageOrientation}");
                             if (!string.IsNullOrEmpty(_item.ImagePath))
                             {
                                 try
@@ -695,17 +671,17 @@ namespace DalnoLin.Core.Classes
                                         }
 
                                         // --2-- On redimensionne (selon la méthode de recadrage demandée)
-                                        using (System.Drawing.Image _tmpImage = BitmapTool.CropImage(_originalImage, _item.ItemSize.Width, _item.ItemSize.Height, "C"))
+                                        using (System.Drawing.Image _croppedImage = BitmapTool.CropImage(_originalImage, _item.ItemSize.Width, _item.ItemSize.Height, "C"))
                                         {
                                             // --3-- On le redimensionne !!!! (au cm neuf)
-                                            using (System.Drawing.Bitmap _tmpImage2 = BitmapTool.ResizeImage(_tmpImage, _item.ItemSize.Width, _item.ItemSize.Height))
+                                            using (System.Drawing.Bitmap _resizedImage = BitmapTool.ResizeImage(_croppedImage, _item.ItemSize.Width, _item.ItemSize.Height))
                                             {
                                                 // --4-- On applique l'angle de la ObjectVariableImage
-                                                Log.Debug(string.Format($" ------- On doit avoir un angle de {_item.ItemAngle} -------"));
-                                                using (System.Drawing.Bitmap _tmpImage3 = BitmapTool.RotateImage(_tmpImage2, _item.ItemAngle))
+                                                Log.Debug($" ------- On doit avoir un angle de {_item.ItemAngle} -------");
+                                                using (System.Drawing.Bitmap _rotatedImage = BitmapTool.RotateImage(_resizedImage, _item.ItemAngle))
                                                 {
                                                     Log.Info("----- Traitement de l'élément : " + _item.ItemName);
-                                                    _item.ImageBitmap = (System.Drawing.Bitmap)_tmpImage3.Clone();
+                                                    _item.ImageBitmap = (System.Drawing.Bitmap)_rotatedImage.Clone();
                                                     _item.Execute(_finalDrawingContext);
                                                 }
                                             }
