@@ -10,10 +10,10 @@ namespace DalnoLin.Core.Classes
     {
         protected override DrawItemBase Create(Type objectType, JObject jsonObject)
         {
-                // A missing "Type" field leaves drawItem null, and the ToString call then throws.
-                var drawItem= jsonObject["Type"];
+            // A missing "Type" field leaves itemType null, and the ToString call then throws.
+            var itemType = jsonObject["Type"];
 
-            switch (drawItem.ToString())
+            switch (itemType.ToString())
             {
                 case "DrawCenteredTextItem":
                     return new DrawCenteredTextItem();

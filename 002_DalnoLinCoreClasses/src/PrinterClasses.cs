@@ -16,7 +16,7 @@ namespace DalnoLin.Core.Classes
 
         public override string ToString()
         {
-            return (Width.ToString() + " x " + Height.ToString()).ToString();
+            return Width.ToString() + " x " + Height.ToString();
         }
     }
 

@@ -180,9 +180,9 @@ namespace DalnoLin.Core.Classes
                     settings.Save();
                 }
             }
-            catch (Exception utx)
+            catch (Exception ex)
             {
-                Log.Error("Error loading config file ", utx);
+                Log.Error("Error loading config file ", ex);
             }
             return settings;
         }
@@ -199,9 +199,9 @@ namespace DalnoLin.Core.Classes
                     readStream.Close();
                 }
             }
-            catch (Exception utx)
+            catch (Exception ex)
             {
-                Log.Error("Error loading config file ", utx);
+                Log.Error("Error loading config file ", ex);
             }
             return defaultSettings;
         }

@@ -26,14 +26,13 @@ namespace DalnoLin.Core.Classes
         {
             TemplateList = new List<TemplateItem>();
 
-            foreach (var _jsonFile in Directory.EnumerateFiles(ServiceProvider.Settings.DescFolder, "*.json", SearchOption.AllDirectories).Select(_jsonFile => _jsonFile))
+            foreach (var _jsonFile in Directory.EnumerateFiles(ServiceProvider.Settings.DescFolder, "*.json", SearchOption.AllDirectories))
             {
                 Log.Debug(" --- Chargement du modèle : " + _jsonFile);
                 try
                 {
                     using (StreamReader file = new StreamReader(_jsonFile, Encoding.GetEncoding("iso-8859-1")))
                     {
-                        var _serializer = new JsonSerializer();
                         var template = JsonConvert.DeserializeObject<TemplateItem>(file.ReadToEnd(),
                             new JsonTemplateItemConverter(),
                             new JsonDrawItemConverter());
@@ -81,8 +80,7 @@ namespace DalnoLin.Core.Classes
 
         public static TemplateManager LoadTemplateManager()
         {
-            TemplateManager _templateManager = new TemplateManager();
-            return _templateManager;
+            return new TemplateManager();
         }
 
         public TemplateItem CurrentTemplate { get; set; }
@@ -195,7 +193,6 @@ namespace DalnoLin.Core.Classes
                     //Recupère l'image preview du template
                     using (StreamReader file = File.OpenText(_pathFile))
                     {
-                        var _serializer = new JsonSerializer();
                         var template = JsonConvert.DeserializeObject<TemplateItem>(file.ReadToEnd(),
                             new JsonTemplateItemConverter(),
                             new JsonDrawItemConverter());
@@ -262,7 +259,7 @@ namespace DalnoLin.Core.Classes
 
         public void AddOrUpdateTemplate(TemplateItem itemSelected)
         {
-            Log.Info("--- Ajout/Mise à jour du modèle : " + itemSelected.IdTemplate); ;
+            Log.Info("--- Ajout/Mise à jour du modèle : " + itemSelected.IdTemplate);
             try
             {
                 WebServicesApiClient.AddOrUpdateTemplateInfos(itemSelected);
@@ -275,7 +272,7 @@ namespace DalnoLin.Core.Classes
 
         public void UpdateUsingTemplate(TemplateItem itemSelected)
         {
-            Log.Info("--- Ajout/Mise à jour du modèle +1 compteurs : " + itemSelected.IdTemplate); ;
+            Log.Info("--- Ajout/Mise à jour du modèle +1 compteurs : " + itemSelected.IdTemplate);
             try
             {
                 WebServicesApiClient.UpdateUsingsTemplate(itemSelected);
@@ -288,7 +285,7 @@ namespace DalnoLin.Core.Classes
 
         public void DeleteTemplatesInfos(TemplateItem itemSelected)
         {
-            Log.Info("--- Suppression du modèle sur le poste: " + itemSelected.IdTemplate); ;
+            Log.Info("--- Suppression du modèle sur le poste: " + itemSelected.IdTemplate);
             try
             {
                 WebServicesApiClient.DeleteTemplateInfos(itemSelected);

@@ -68,7 +68,7 @@ internal class DownloadTemplateViewModel : ObservableObject
 
 		DownloadSelectedCommand = new RelayCommand(() =>
 			{
-				DownloadSelectedTemplateAsync();
+				DownloadSelectedTemplate();
 			}
 		);
 
@@ -119,7 +119,7 @@ internal class DownloadTemplateViewModel : ObservableObject
 	/// <summary>
 	/// Runs synchronously on the calling thread.
 	/// </summary>
-	private void DownloadSelectedTemplateAsync()
+	private void DownloadSelectedTemplate()
 	{
 		this.ProgVisibility = Visibility.Visible;
 		UiServices.SetBusyState();
@@ -133,12 +133,12 @@ internal class DownloadTemplateViewModel : ObservableObject
 			nbDone += 1;
 			var progLocale = (nbDone / nbTotal) * 100;
 
-			this.ProgValue = int.Parse(Math.Truncate(progLocale).ToString());
+			this.ProgValue = (int)Math.Truncate(progLocale);
 			this.ProgLabel = string.Format(TranslationStrings.DownloadInProgress, nbDone, nbTotal);
 
-			var _fileUrl = NetServiceProvider.GetFileFromURL(ServiceProvider.Settings.Site + "/templates/" + itemTemplate.URLJsonTemplate);
+			var _downloadedFile = NetServiceProvider.GetFileFromURL(ServiceProvider.Settings.Site + "/templates/" + itemTemplate.URLJsonTemplate);
 			// A null result is logged and the item is skipped.
-			if (_fileUrl != null)
+			if (_downloadedFile != null)
 			{
 				// The relative URL becomes a Windows path under DescFolder; targets that resolve
 				// outside it, e.g. through "..", are skipped.
@@ -157,11 +157,9 @@ internal class DownloadTemplateViewModel : ObservableObject
 
 				// The downloaded file is copied into place, then read again to get the preview
 				// path and register the template.
-				File.Copy(_fileUrl, targetPath, true);
-				using (StreamReader file = File.OpenText(_fileUrl))
+				File.Copy(_downloadedFile, targetPath, true);
+				using (StreamReader file = File.OpenText(_downloadedFile))
 				{
-					var serializer = new Newtonsoft.Json.JsonSerializer();
-
 					var _templateItem = JsonConvert.DeserializeObject<TemplateItem>(file.ReadToEnd(),
 						new JsonTemplateItemConverter(), new JsonDrawItemConverter());
 
@@ -170,15 +168,15 @@ internal class DownloadTemplateViewModel : ObservableObject
 
 					ServiceProvider.TemplateManager.AddOrUpdateTemplate(_templateItem);
 				}
-				File.Delete(_fileUrl);
+				File.Delete(_downloadedFile);
 
 				if (itemTemplate.EmbeddedResources != null)
 				{
-					foreach (var er in itemTemplate.EmbeddedResources)
+					foreach (var resource in itemTemplate.EmbeddedResources)
 					{
-						Log.Info(" ------ Téléchargement de la ressource embarquée : " + er.ResourceName + " --> " + er.PathName);
+						Log.Info(" ------ Téléchargement de la ressource embarquée : " + resource.ResourceName + " --> " + resource.PathName);
 						// Embedded resources go to PreviewFolder, like the preview image.
-						NetServiceProvider.DownloadFileFromURLAndCopy(ServiceProvider.Settings.Site + "/templates/", er.PathName, ServiceProvider.Settings.PreviewFolder);
+						NetServiceProvider.DownloadFileFromURLAndCopy(ServiceProvider.Settings.Site + "/templates/", resource.PathName, ServiceProvider.Settings.PreviewFolder);
 					}
 				}
 			}
