@@ -17,7 +17,7 @@ namespace DalnoLin
 
         public string DisplayName { get; set; }
 
-        private TaskProcessWnd pbw;
+        private TaskProcessWnd m_taskProcessWnd;
 
         /// <summary>
         /// A ContextMenu sits outside the window's visual tree and does not inherit DataContext, so
@@ -26,25 +26,25 @@ namespace DalnoLin
         /// </summary>
         public void OnContextMenuOpened(object sender, RoutedEventArgs args)
         {
-            (sender as ContextMenu).DataContext = base.DataContext;
-
             var _ctx = sender as ContextMenu;
-            var o = (sender as ContextMenu).Items.OfType<MenuItem>().FirstOrDefault(i => i.Name == "SaveTemplate");
-            if (o != null)
+            _ctx.DataContext = base.DataContext;
+
+            var _saveItem = _ctx.Items.OfType<MenuItem>().FirstOrDefault(i => i.Name == "SaveTemplate");
+            if (_saveItem != null)
             {
-                o.IsEnabled = DalnoLin.Core.ServiceProvider.TemplateManager.CurrentTemplate.IsEnabled;
+                _saveItem.IsEnabled = DalnoLin.Core.ServiceProvider.TemplateManager.CurrentTemplate.IsEnabled;
             }
-            var o2 = _ctx.Items.OfType<MenuItem>().FirstOrDefault(i => i.Name == "UpdateTemplate");
-            if (o2 != null)
+            var _updateItem = _ctx.Items.OfType<MenuItem>().FirstOrDefault(i => i.Name == "UpdateTemplate");
+            if (_updateItem != null)
             {
                 if (DalnoLin.Core.ServiceProvider.TemplateManager.CurrentTemplate.MAJAvailable)
                 {
-                    o2.Visibility = Visibility.Visible;
+                    _updateItem.Visibility = Visibility.Visible;
                 }
                 else
                 {
                     // Hidden keeps the item's space in the menu, unlike Collapsed.
-                    o2.Visibility = Visibility.Hidden;
+                    _updateItem.Visibility = Visibility.Hidden;
                 }
             }
         }
@@ -150,16 +150,16 @@ namespace DalnoLin
             if (dlg.ShowDialog().GetValueOrDefault())
             {
                 DalnoLin.Core.Classes.UiServices.SetBusyState();
-                foreach (string FileName in dlg.FileNames)
+                foreach (string fileName in dlg.FileNames)
                 {
                     // Only the first selected file sets the remembered source folder.
                     // DirectoryInfo is built on a file path, so Parent is the folder holding it.
                     if (curDirInfo == null)
                     {
-                        curDirInfo = new DirectoryInfo(FileName);
+                        curDirInfo = new DirectoryInfo(fileName);
                         DalnoLin.Core.ServiceProvider.Settings.SrcDirectory = curDirInfo.Parent.FullName;
                     }
-                    var fileExt = System.IO.Path.GetExtension(FileName);
+                    var fileExt = System.IO.Path.GetExtension(fileName);
                     if (!acceptedFileExt.Contains(fileExt.ToLower()))
                     {
                         // do not add file
@@ -168,17 +168,17 @@ namespace DalnoLin
                     {
                         // A photo whose full path is already listed is skipped, so picking the
                         // same file twice adds it once.
-                        if (!DalnoLin.Core.ServiceProvider.Branding.PhotoList.Where(_itemPhoto => _itemPhoto.FullFileName == FileName).Any())
+                        if (!DalnoLin.Core.ServiceProvider.Branding.PhotoList.Where(_itemPhoto => _itemPhoto.FullFileName == fileName).Any())
                         {
-                            DalnoLin.Devices.Log.Debug(" --- Ajout de la photo : " + FileName);
-                            var m_Photo = new DalnoLin.Core.Classes.PhotoInfo
+                            DalnoLin.Devices.Log.Debug(" --- Ajout de la photo : " + fileName);
+                            var _photo = new DalnoLin.Core.Classes.PhotoInfo
                             {
-                                FileName = Path.GetFileName(FileName),
-                                FullFileName = FileName,
+                                FileName = Path.GetFileName(fileName),
+                                FullFileName = fileName,
                                 IsNotValid = false,
                                 IsLoaded = true
                             };
-                            m_viewModel.MainVModel.PhotoLst.Add(m_Photo);
+                            m_viewModel.MainVModel.PhotoLst.Add(_photo);
                         }
                     }
                 }
@@ -201,8 +201,6 @@ namespace DalnoLin
                 m_viewModel.MainVModel.previewImage = null;
             }
         }
-
-        DalnoLin.Core.Classes.Adjust p_saveAdjust;
 
         /// <summary>
         /// A disabled template starts no batch.
@@ -231,12 +229,12 @@ namespace DalnoLin
             }
 
             DalnoLin.Core.ServiceProvider.TemplateManager.UpdateUsingTemplate(DalnoLin.Core.ServiceProvider.TemplateManager.CurrentTemplate);
-            pbw = new TaskProcessWnd
+            m_taskProcessWnd = new TaskProcessWnd
             {
                 Owner = this
             };
             // Modal, so this handler does not return until the progress window closes.
-            pbw.ShowDialog();
+            m_taskProcessWnd.ShowDialog();
         }
 
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -263,7 +261,7 @@ namespace DalnoLin
                                  group _drawItem by _drawItem.ItemName into grp
                                  select grp.First()).ToList();
 
-            bool is_VariableImageItem_BW = false;
+            bool hasBlackAndWhiteItem = false;
             // Reset to zero first, so a template with no black-and-white item does not carry over
             // the previous template's values.
             m_viewModel.AdjustViewModel.Contrast = 0;
@@ -309,7 +307,7 @@ namespace DalnoLin
                             }
                             itemPropertyCount++;
                             var fixedImageItem_ctrl = new Controls.ctrlFixedImage();
-                            fixedImageItem_ctrl.DataContext = (DalnoLin.Core.Classes.FixedImageItem)_itemProperty;
+                            fixedImageItem_ctrl.DataContext = _itemProperty;
                             fixedImageItem_ctrl.HorizontalAlignment = HorizontalAlignment.Stretch;
                             propertyStackPanel.Children.Add(fixedImageItem_ctrl);
                             break;
@@ -323,7 +321,7 @@ namespace DalnoLin
                             }
                             itemPropertyCount++;
                             var QRCodeTextItem_ctrl = new Controls.ctrlTextQRCode();
-                            QRCodeTextItem_ctrl.DataContext = (DalnoLin.Core.Classes.FixedImageItem)_itemProperty;
+                            QRCodeTextItem_ctrl.DataContext = _itemProperty;
                             QRCodeTextItem_ctrl.HorizontalAlignment = HorizontalAlignment.Stretch;
                             propertyStackPanel.Children.Add(QRCodeTextItem_ctrl);
                             break;
@@ -333,19 +331,18 @@ namespace DalnoLin
                         {
                             if (((DalnoLin.Core.Classes.VariableImageItem)_itemProperty).ImgFilter == DalnoLin.Core.Classes.ImageFilter.BlackAndWhite)
                             {
-                                is_VariableImageItem_BW = true;
-                                var _VariableImageItem = (DalnoLin.Core.Classes.VariableImageItem)_itemProperty;
+                                hasBlackAndWhiteItem = true;
+                                var _imageItem = (DalnoLin.Core.Classes.VariableImageItem)_itemProperty;
                                 m_viewModel.AdjustViewModel.Item = DalnoLin.Core.ServiceProvider.TemplateManager.CurrentTemplate;
                                 // A stored adjustment replaces the zero defaults only when
                                 // contrast or brightness is non-zero. If several black-and-white
                                 // items exist, the last one read wins.
-                                if (_VariableImageItem.Adjust.Constrast != 0 || _VariableImageItem.Adjust.Brightness != 0)
+                                if (_imageItem.Adjust.Constrast != 0 || _imageItem.Adjust.Brightness != 0)
                                 {
-                                    m_viewModel.AdjustViewModel.Contrast = _VariableImageItem.Adjust.Constrast;
-                                    m_viewModel.AdjustViewModel.Brightness = _VariableImageItem.Adjust.Brightness;
-                                    m_viewModel.AdjustViewModel.SaveAdjust = new DalnoLin.Core.Classes.Adjust { Constrast = _VariableImageItem.Adjust.Constrast, Brightness = _VariableImageItem.Adjust.Brightness };
+                                    m_viewModel.AdjustViewModel.Contrast = _imageItem.Adjust.Constrast;
+                                    m_viewModel.AdjustViewModel.Brightness = _imageItem.Adjust.Brightness;
+                                    m_viewModel.AdjustViewModel.SaveAdjust = new DalnoLin.Core.Classes.Adjust { Constrast = _imageItem.Adjust.Constrast, Brightness = _imageItem.Adjust.Brightness };
                                 }
-                                p_saveAdjust = m_viewModel.AdjustViewModel.SaveAdjust;
                             }
                             break;
                         }
@@ -362,7 +359,7 @@ namespace DalnoLin
                 grpProperty.Visibility = Visibility.Hidden;
             }
 
-            if (is_VariableImageItem_BW)
+            if (hasBlackAndWhiteItem)
             {
                 DalnoLin.Devices.Log.Info(" --- Modèle avec un filtre N&B");
                 m_viewModel.MainVModel.IsAdjustVisible = true;
@@ -398,29 +395,26 @@ namespace DalnoLin
             }
 
             DalnoLin.Core.Classes.UiServices.SetBusyState();
-            using (var m_imageStream = new MemoryStream())
+            try
             {
-                try
-                {
-                    var Bi = DalnoLin.Core.ServiceProvider.Branding.CurrentPhoto.SimulateTemplate(DalnoLin.Core.ServiceProvider.TemplateManager.CurrentTemplate, DalnoLin.Core.ServiceProvider.OutputOptions, DalnoLin.Core.ServiceProvider.Settings.DestDirectory);
+                var _preview = DalnoLin.Core.ServiceProvider.Branding.CurrentPhoto.SimulateTemplate(DalnoLin.Core.ServiceProvider.TemplateManager.CurrentTemplate, DalnoLin.Core.ServiceProvider.OutputOptions, DalnoLin.Core.ServiceProvider.Settings.DestDirectory);
 
-                    // A null result means the photo could not be rendered. The previous preview
-                    // stays as it is.
-                    if (Bi == null)
-                    {
-                        MessageBox.Show("Un problème est survenue lors de la génération de l'aperçu." + Environment.NewLine +
-                                       "Il se peut que le fichier lu en entrée soit corrompu ou bloqué par un autre processus.", "Erreur lors de la génération de l'aperçu !", MessageBoxButton.OK, MessageBoxImage.Error);
-                        return;
-                    }
-                    m_viewModel.MainVModel.previewImage = Bi;
-                }
-                catch (Exception exception)
+                // A null result means the photo could not be rendered. The previous preview
+                // stays as it is.
+                if (_preview == null)
                 {
-                    // Any other rendering failure throws here: the user is told as for a null result.
-                    DalnoLin.Devices.Log.Error("Erreur lors de la génération de l'aperçu", exception);
                     MessageBox.Show("Un problème est survenue lors de la génération de l'aperçu." + Environment.NewLine +
                                    "Il se peut que le fichier lu en entrée soit corrompu ou bloqué par un autre processus.", "Erreur lors de la génération de l'aperçu !", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
                 }
+                m_viewModel.MainVModel.previewImage = _preview;
+            }
+            catch (Exception exception)
+            {
+                // Any other rendering failure throws here: the user is told as for a null result.
+                DalnoLin.Devices.Log.Error("Erreur lors de la génération de l'aperçu", exception);
+                MessageBox.Show("Un problème est survenue lors de la génération de l'aperçu." + Environment.NewLine +
+                               "Il se peut que le fichier lu en entrée soit corrompu ou bloqué par un autre processus.", "Erreur lors de la génération de l'aperçu !", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             DalnoLin.Core.Classes.UiServices.SetBusyState();
         }
@@ -452,7 +446,7 @@ namespace DalnoLin
 
                 // The update window is UI work, so it is marshalled from the worker thread to the
                 // dispatcher.
-                this.Dispatcher.Invoke(() => DalnoLin.Windows.NewVersionWnd.CheckForUpdate("dalnoLin", false));
+                this.Dispatcher.Invoke(() => DalnoLin.Windows.NewVersionWnd.CheckForUpdate(DalnoLin.Core.Classes.Settings.AppName, false));
             }
         }
         #endregion Method

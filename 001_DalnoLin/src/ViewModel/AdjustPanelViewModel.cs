@@ -43,12 +43,12 @@ public class AdjustPanelViewModel : ObservableObject
 			
 			// Only items whose runtime type name is exactly VariableImageItem and whose filter is
 			// BlackAndWhite get the panel values; Item must be set first.
-			foreach (var templateItem in Item.ContentTemplate.ItemsList.Where(p => p.GetType().Name == "VariableImageItem").ToList())
+			foreach (VariableImageItem imageItem in Item.ContentTemplate.ItemsList.Where(p => p.GetType().Name == "VariableImageItem").ToList())
 			{
-				if (((VariableImageItem)templateItem).ImgFilter == ImageFilter.BlackAndWhite)
+				if (imageItem.ImgFilter == ImageFilter.BlackAndWhite)
 				{
-					((VariableImageItem)templateItem).Adjust.Constrast = Contrast;
-					((VariableImageItem)templateItem).Adjust.Brightness = Brightness;
+					imageItem.Adjust.Constrast = Contrast;
+					imageItem.Adjust.Brightness = Brightness;
 				}
 			}
 			// Sent once, after all matching items are updated.
@@ -62,12 +62,12 @@ public class AdjustPanelViewModel : ObservableObject
 			// SaveAdjust must be set before Reset runs.
 			Brightness = SaveAdjust.Brightness;
 			Contrast = SaveAdjust.Constrast;
-			foreach (var templateItem in Item.ContentTemplate.ItemsList.Where(p => p.GetType().Name == "VariableImageItem").ToList())
+			foreach (VariableImageItem imageItem in Item.ContentTemplate.ItemsList.Where(p => p.GetType().Name == "VariableImageItem").ToList())
 			{
-				if (((VariableImageItem)templateItem).ImgFilter == ImageFilter.BlackAndWhite)
+				if (imageItem.ImgFilter == ImageFilter.BlackAndWhite)
 				{
-					((VariableImageItem)templateItem).Adjust.Constrast = Contrast;
-					((VariableImageItem)templateItem).Adjust.Brightness = Brightness;
+					imageItem.Adjust.Constrast = Contrast;
+					imageItem.Adjust.Brightness = Brightness;
 				}
 			}
 			WeakReferenceMessenger.Default.Send<NotificationMessage>(new NotificationMessage("Simulate"));

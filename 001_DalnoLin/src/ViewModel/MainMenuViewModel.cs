@@ -97,7 +97,7 @@ namespace DalnoLin.ViewModel
 
             CheckUpdateCommand = new RelayCommand(() =>
             {
-                NewVersionWnd.CheckForUpdate("dalnoLin", verbose:true);
+                NewVersionWnd.CheckForUpdate(Settings.AppName, verbose:true);
             });
             ShowChangeLogCommand = new RelayCommand(NewVersionWnd.ShowChangeLog);
             

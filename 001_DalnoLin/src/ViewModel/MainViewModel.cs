@@ -21,12 +21,6 @@ namespace DalnoLin.ViewModel
 	/// </summary>
 	public class MainViewModel : ObservableObject
     {
-        #region Fields
-
-        private int m_nbBadged;
-
-        #endregion
-
         #region Properties
 
         public ObservableCollection<PhotoInfo> PhotoLst => ServiceProvider.Branding.PhotoList;

@@ -35,7 +35,7 @@ namespace DalnoLin.ViewModel
         private string m_chooseFileNameDirection;
         private bool m_isTaskEnabled;
         private bool m_isPrefixeEnabled;
-        private Visibility m_infoInvisible;
+        private Visibility m_informationVisibility;
         #endregion
 
         #region properties
@@ -238,12 +238,12 @@ namespace DalnoLin.ViewModel
         {
             get
             {
-                return m_infoInvisible;
+                return m_informationVisibility;
             }
             
             set
             {
-                m_infoInvisible = value;
+                m_informationVisibility = value;
                 OnPropertyChanged("IsInformationVisible");
             }
         }
@@ -321,10 +321,10 @@ namespace DalnoLin.ViewModel
 
             dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Tick += dispatcherTimer_Tick;
-            // Each tick adds one second to t instead of reading a clock, so the display counts
-            // ticks rather than wall time.
+            // Each tick adds one second to m_elapsedTime instead of reading a clock, so the display
+            // counts ticks rather than wall time.
             dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
-            t = new TimeSpan(0, 0, 0);
+            m_elapsedTime = new TimeSpan(0, 0, 0);
 
             IsTaskEnable = true;
             IsPrefixeEnable = true;
@@ -333,9 +333,9 @@ namespace DalnoLin.ViewModel
 
         void dispatcherTimer_Tick(object sender, EventArgs e)
         {
-            t = t.Add(new TimeSpan(0, 0, 1));
+            m_elapsedTime = m_elapsedTime.Add(new TimeSpan(0, 0, 1));
             // Two digits per field, e.g. 3725 ticks shows "01:02:05".
-            TimerValue = string.Format("{0}:{1}:{2}", t.Hours.ToString("D2"), t.Minutes.ToString("D2"), t.Seconds.ToString("D2"));
+            TimerValue = string.Format("{0}:{1}:{2}", m_elapsedTime.Hours.ToString("D2"), m_elapsedTime.Minutes.ToString("D2"), m_elapsedTime.Seconds.ToString("D2"));
         }
 
         #endregion
@@ -343,8 +343,8 @@ namespace DalnoLin.ViewModel
         #region Method
 
         /// <summary>
-        /// Does not reset t. Counting continues from its current value, which is zero after
-        /// construction or StopTimer.
+        /// Does not reset m_elapsedTime. Counting continues from its current value, which is zero
+        /// after construction or StopTimer.
         /// </summary>
         public void StartTimer()
         {
@@ -358,10 +358,10 @@ namespace DalnoLin.ViewModel
         public void StopTimer()
         {
             dispatcherTimer.Stop();
-            t = new TimeSpan(0, 0, 0);
+            m_elapsedTime = new TimeSpan(0, 0, 0);
         }
 
-        private TimeSpan t;
+        private TimeSpan m_elapsedTime;
 
         #endregion
     }

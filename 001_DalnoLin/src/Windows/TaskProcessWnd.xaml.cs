@@ -62,38 +62,38 @@ public partial class TaskProcessWnd : MetroWindow, IWindow, INotifyPropertyChang
         this.m_viewModel.SuffixValue = this.cleanString(this.RemoveDiacritics(this.suffixValue.Text));
         // These boxes use Explicit update triggers, so their text reaches the view model only
         // here, before validation reads it.
-        var bindingExpression = this.taskName.GetBindingExpression(TextBox.TextProperty);
-        bindingExpression.UpdateSource();
-        var bindingExpression2 = this.DirectoryName.GetBindingExpression(TextBox.TextProperty);
-        bindingExpression2.UpdateSource();
-        var bindingExpression3 = this.suffixValue.GetBindingExpression(TextBox.TextProperty);
-        bindingExpression3.UpdateSource();
+        var taskNameBinding = this.taskName.GetBindingExpression(TextBox.TextProperty);
+        taskNameBinding.UpdateSource();
+        var directoryNameBinding = this.DirectoryName.GetBindingExpression(TextBox.TextProperty);
+        directoryNameBinding.UpdateSource();
+        var suffixValueBinding = this.suffixValue.GetBindingExpression(TextBox.TextProperty);
+        suffixValueBinding.UpdateSource();
         var errorMessage = string.Empty;
         // Marking the binding invalid makes HasError true and shows the message on the box.
         if (!this.IsValid("TaskName", out errorMessage))
         {
-            var validationError = new ValidationError(new ExceptionValidationRule(), bindingExpression, errorMessage,
+            var validationError = new ValidationError(new ExceptionValidationRule(), taskNameBinding, errorMessage,
                 null);
-            Validation.MarkInvalid(bindingExpression, validationError);
+            Validation.MarkInvalid(taskNameBinding, validationError);
         }
 
         if (!this.IsValid("DirectoryName", out errorMessage))
         {
-            var validationError2 = new ValidationError(new ExceptionValidationRule(), bindingExpression2, errorMessage,
+            var validationError = new ValidationError(new ExceptionValidationRule(), directoryNameBinding, errorMessage,
                 null);
-            Validation.MarkInvalid(bindingExpression2, validationError2);
+            Validation.MarkInvalid(directoryNameBinding, validationError);
         }
 
         if (!this.IsValid("SuffixValue", out errorMessage))
         {
-            var validationError3 = new ValidationError(new ExceptionValidationRule(), bindingExpression3, errorMessage,
+            var validationError = new ValidationError(new ExceptionValidationRule(), suffixValueBinding, errorMessage,
                 null);
-            Validation.MarkInvalid(bindingExpression3, validationError3);
+            Validation.MarkInvalid(suffixValueBinding, validationError);
         }
 
         // Only task name and folder errors block the start; a suffix error is shown but the run
         // still begins.
-        if (bindingExpression.HasError || bindingExpression2.HasError)
+        if (taskNameBinding.HasError || directoryNameBinding.HasError)
         {
             return;
         }
@@ -207,11 +207,11 @@ public partial class TaskProcessWnd : MetroWindow, IWindow, INotifyPropertyChang
     private void WriteDumpFile()
     {
         var sError = "";
-        foreach (var o in ServiceProvider.Branding.PhotoList)
+        foreach (var photo in ServiceProvider.Branding.PhotoList)
         {
-            if (!string.IsNullOrEmpty(o.ErrorReason))
+            if (!string.IsNullOrEmpty(photo.ErrorReason))
             {
-                sError += "-- " + o.FileName + " : " + o.ErrorReason +
+                sError += "-- " + photo.FileName + " : " + photo.ErrorReason +
                           Environment.NewLine;
             }
         }
@@ -315,8 +315,8 @@ public partial class TaskProcessWnd : MetroWindow, IWindow, INotifyPropertyChang
     public string cleanString(string _stringOrigin)
     {
         // Removes ' \ / : * ? " < > | and lets every other character through.
-        var _oStringCleaned = new System.Text.RegularExpressions.Regex("['\\\\/:*?\"<>|]");
-        return _oStringCleaned.Replace(_stringOrigin, "");
+        var _forbiddenCharacters = new System.Text.RegularExpressions.Regex("['\\\\/:*?\"<>|]");
+        return _forbiddenCharacters.Replace(_stringOrigin, "");
     }
 
     public string RemoveDiacritics(string s)
