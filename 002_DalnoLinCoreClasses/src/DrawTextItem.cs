@@ -385,7 +385,7 @@ namespace DalnoLin.Core.Classes
             drawables.Draw(_canvas);
         }
 
-        public void DrawRotatedTextAt(Graphics gr, float angle, string txt, int x, int y, Font the_font, Brush the_brush)
+        public void DrawRotatedTextAt(Graphics gr, float angle, string txt, int x, int y, Font font, Brush brush)
         {
             // Saves and restores the state so the rotation and translation do not leak into later
             // drawing on gr.
@@ -396,10 +396,10 @@ namespace DalnoLin.Core.Classes
             gr.RotateTransform(angle);
             gr.TranslateTransform(x, y, MatrixOrder.Append);
          
-            gr.DrawString(txt, the_font, the_brush, 0, 0);
+            gr.DrawString(txt, font, brush, 0, 0);
             gr.Restore(state);
         }
 
-        #endregion Private methods
+        #endregion Public methods
     }
 }

@@ -42,7 +42,7 @@ namespace DalnoLin.Core.Classes
         { get; set; }
 
 
-        #endregion Variables privées
+        #endregion Public properties
 
         #region Constructor destructor
 
@@ -78,7 +78,7 @@ namespace DalnoLin.Core.Classes
         /// <param name="g"></param>
         /// <param name="original"></param>
         /// <returns></returns>
-        public static System.Drawing.Bitmap MakeGrayscale3(System.Drawing.Graphics g, System.Drawing.Bitmap original)
+        public static System.Drawing.Bitmap MakeGrayscale(System.Drawing.Graphics g, System.Drawing.Bitmap original)
         {
             //create the grayscale ColorMatrix
             System.Drawing.Imaging.ColorMatrix colorMatrix = new System.Drawing.Imaging.ColorMatrix(

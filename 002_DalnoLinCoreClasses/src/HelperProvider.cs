@@ -16,7 +16,7 @@ namespace DalnoLin.Core.Classes
 {
     public class HelperProvider
     {
-        #region Private fields
+        #region Private methods
 
         /// <summary>
         /// Never throws; any failure while reading the OS or registry information returns a fixed
@@ -50,7 +50,7 @@ namespace DalnoLin.Core.Classes
             }
         }
 
-        #endregion Private fields
+        #endregion Private methods
 
         #region lib
 
