@@ -236,17 +236,17 @@ namespace DalnoLin.Core.Classes
                 if (string.IsNullOrEmpty(m_fontDescription))
                 {
                     // An empty description falls back to Segoe UI at 3 mm, normal style.
-                    m_fontDescription = $"Segoe UI|3|Normal";
+                    m_fontDescription = "Segoe UI|3|Normal";
                 }
 
-                string[] drawingItem = m_fontDescription.Split('|');
-                string fontName = drawingItem[0];
+                string[] descriptionParts = m_fontDescription.Split('|');
+                string fontName = descriptionParts[0];
                 // A description without a '|' has no size, which then falls back to 2 mm.
-                string sizeText = drawingItem.Length > 1 ? drawingItem[1] : "";
+                string sizeText = descriptionParts.Length > 1 ? descriptionParts[1] : "";
 
-                string fontStyle = drawingItem.Length > 2 ? drawingItem[2] : "Normal";
-                string fontWeight = drawingItem.Length > 3 ? drawingItem[3] : "Normal";
-                string fontStretch = drawingItem.Length > 4 ? drawingItem[4] : "Normal";
+                string fontStyle = descriptionParts.Length > 2 ? descriptionParts[2] : "Normal";
+                string fontWeight = descriptionParts.Length > 3 ? descriptionParts[3] : "Normal";
+                string fontStretch = descriptionParts.Length > 4 ? descriptionParts[4] : "Normal";
 
                 // Chercher la police dans InstalledFonts
                 var selectedFont = InstalledFonts.FirstOrDefault(f => string.Equals(f.Source, fontName, StringComparison.OrdinalIgnoreCase));

@@ -451,8 +451,7 @@ namespace DalnoLin.Core.Classes
             }
 
             // on retourne le BitmapSource       
-            var preview =  BitmapTool.SafeToBitmapImage(_finalMagickImage);          
-            return preview;
+            return BitmapTool.SafeToBitmapImage(_finalMagickImage);
         }
 
         /// <summary>
@@ -826,8 +825,7 @@ namespace DalnoLin.Core.Classes
                 #region --- On retourne le BitmapSource
 
                 // on retourne le BitmapSource            
-                var preview = (System.Drawing.Bitmap)newImage.Clone();
-                return preview;
+                return (System.Drawing.Bitmap)newImage.Clone();
 
 
 

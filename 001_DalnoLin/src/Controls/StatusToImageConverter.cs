@@ -21,14 +21,12 @@ namespace DalnoLin.Controls
             {
                 if (template.IsNew)
                 {
-                    BitmapImage bitmap = new BitmapImage(new Uri("pack://application:,,,/Images/label_new.png"));
-                    return bitmap;
+                    return new BitmapImage(new Uri("pack://application:,,,/Images/label_new.png"));
                 }
             
                 if (template.MAJAvailable)
                 {
-                    BitmapImage bitmap = new BitmapImage(new Uri("pack://application:,,,/Images/Sync.png"));
-                    return bitmap;
+                    return new BitmapImage(new Uri("pack://application:,,,/Images/Sync.png"));
                 }
             }
             
