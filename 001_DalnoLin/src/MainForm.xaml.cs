@@ -53,7 +53,7 @@ namespace DalnoLin
         {
             // The Close command binding is added before InitializeComponent, so it is in place
             // before the XAML loads.
-            base.CommandBindings.Add(new CommandBinding(ApplicationCommands.Close, (sender1, args) => { base.Close(); }));
+            base.CommandBindings.Add(new CommandBinding(ApplicationCommands.Close, (sender, args) => { base.Close(); }));
             this.InitializeComponent();
 
             m_viewModel = new ViewModel.MasterViewModel();
