@@ -403,8 +403,7 @@ namespace DalnoLin
                 // stays as it is.
                 if (_preview == null)
                 {
-                    MessageBox.Show("Un problème est survenue lors de la génération de l'aperçu." + Environment.NewLine +
-                                   "Il se peut que le fichier lu en entrée soit corrompu ou bloqué par un autre processus.", "Erreur lors de la génération de l'aperçu !", MessageBoxButton.OK, MessageBoxImage.Error);
+                    ShowPreviewError();
                     return;
                 }
                 m_viewModel.MainVModel.previewImage = _preview;
@@ -413,10 +412,15 @@ namespace DalnoLin
             {
                 // Any other rendering failure throws here: the user is told as for a null result.
                 DalnoLin.Devices.Log.Error("Erreur lors de la génération de l'aperçu", exception);
-                MessageBox.Show("Un problème est survenue lors de la génération de l'aperçu." + Environment.NewLine +
-                               "Il se peut que le fichier lu en entrée soit corrompu ou bloqué par un autre processus.", "Erreur lors de la génération de l'aperçu !", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowPreviewError();
             }
             DalnoLin.Core.Classes.UiServices.SetBusyState();
+        }
+
+        private static void ShowPreviewError()
+        {
+            MessageBox.Show("Un problème est survenue lors de la génération de l'aperçu." + Environment.NewLine +
+                           "Il se peut que le fichier lu en entrée soit corrompu ou bloqué par un autre processus.", "Erreur lors de la génération de l'aperçu !", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         #endregion for button or comboBox
